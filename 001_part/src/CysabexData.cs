@@ -11,7 +11,7 @@ public class CysabexData
 
     public CysabexData(String mapPath)
     {
-        ConnStr = mapPath.Substring(0, mapPath.LastIndexOf("\\")) + "\\DataBase\\SelnoRexDb.mdb";
+        ConnStr = System.IO.Path.GetDirectoryName(mapPath.TrimEnd('\\', '/')) + "\\DataBase\\SelnoRexDb.mdb";
     }
 
     private String GetConnStr()

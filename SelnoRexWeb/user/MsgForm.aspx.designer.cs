@@ -1,0 +1,5 @@
+public partial class User_MsgForm
+{
+    protected global::System.Web.UI.WebControls.Label labUsertext;
+    protected global::System.Web.UI.WebControls.TextBox InputTextBox;
+}

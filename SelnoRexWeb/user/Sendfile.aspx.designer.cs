@@ -1,0 +1,5 @@
+public partial class User_MsgForm_Sendfile
+{
+    protected global::System.Web.UI.WebControls.Label touserid;
+    protected global::System.Web.UI.WebControls.FileUpload SendFilePath;
+}
