@@ -131,14 +131,14 @@ namespace CyteNia
             {
                 // Failures are ignored here; if the folder still does not exist, creating the
                 // watcher below throws on the work thread.
-                Directory.CreateDirectory(Application.StartupPath + "\\SelnoRexWeb\\UserOnlineInfo\\");
+                Directory.CreateDirectory(Path.Combine(Application.StartupPath, Path.Combine("SelnoRexWeb", "UserOnlineInfo")));
             }
             catch
             {
 
             }
 
-            Fsw = new FileSystemWatcher(Application.StartupPath + "\\SelnoRexWeb\\UserOnlineInfo\\", "*.ulogin");
+            Fsw = new FileSystemWatcher(Path.Combine(Application.StartupPath, Path.Combine("SelnoRexWeb", "UserOnlineInfo")), "*.ulogin");
             Fsw.Created += new FileSystemEventHandler(Fsw_Created);
             Fsw.Changed += new FileSystemEventHandler(Fsw_Changed);
             Fsw.Deleted += new FileSystemEventHandler(Fsw_Deleted);
@@ -288,7 +288,7 @@ namespace CyteNia
 
                 CysabexSendDataEventArgs tmpSendArg = new CysabexSendDataEventArgs();
                 tmpSendArg.SendBytes = Wmessage;
-                tmpSendArg.SendToType = CysabexSendtoType.Broadcast;
+                tmpSendArg.SendToType = CysabexSendtoType.SendToAll;
                 // If no handler is attached, OnSendData is null; the exception is swallowed and
                 // nothing is sent.
                 OnSendData(this, tmpSendArg);
@@ -314,7 +314,7 @@ namespace CyteNia
 
                 CysabexSendDataEventArgs tmpSendArg = new CysabexSendDataEventArgs();
                 tmpSendArg.SendBytes = Wmessage;
-                tmpSendArg.SendToType = CysabexSendtoType.Broadcast;
+                tmpSendArg.SendToType = CysabexSendtoType.SendToAll;
                 OnSendData(this, tmpSendArg);
 
 
@@ -327,9 +327,15 @@ namespace CyteNia
 
         }
 
+        /// <summary>
+        /// 服务启动前已存在的登录标识文件按新建处理
+        /// </summary>
         void ReScanUserList()
         {
-
+            foreach (string f in Directory.GetFiles(Fsw.Path, "*.ulogin"))
+            {
+                Fsw_Created(Fsw, new FileSystemEventArgs(WatcherChangeTypes.Created, Fsw.Path, Path.GetFileName(f)));
+            }
         }
     }
 }
