@@ -302,7 +302,7 @@ public partial class User_Mainhome : System.Web.UI.Page
         {
             SetUserIcon();
             string path = Server.MapPath("..");
-            path = path.Substring(0, path.LastIndexOf("\\")) + "\\UserInfo\\" + this.labUserinfo.ToolTip;
+            path = Path.GetDirectoryName(path.TrimEnd('\\', '/')) + "\\UserInfo\\" + this.labUserinfo.ToolTip;
             if (!File.Exists(path + "\\UserTempMsg.xml"))
             {
                 return;
@@ -363,7 +363,7 @@ public partial class User_Mainhome : System.Web.UI.Page
                         continue;
                     }
                     msgcount++;
-                    lab_MsgNum.OnClientClick = "openmsgform('" + d.Substring(d.LastIndexOf("\\")+1) + "')";
+                    lab_MsgNum.OnClientClick = "openmsgform('" + Path.GetFileName(d) + "')";
                 }
             }
             if (msgcount > 0)
