@@ -57,7 +57,7 @@ namespace SelnoRex.Tests
             Assert.DoesNotContain("openmsgform('u1')", web.Html);
             Assert.DoesNotContain("Carol", web.Html);
 
-            web.Post("__EVENTTARGET", "TreeUserList", "__EVENTARGUMENT", web.PostBackArgument("TreeUserList", "Sales"));
+            web.ClickLink("Sales");
             Assert.Matches("s94-1.png\" />\\s*<span[^>]*>在线</span>\\s*Carol\\(2001\\)", web.Html);
             Assert.DoesNotContain("Bob(1002)", web.Html);
             site.Root.Sql("UPDATE UserList SET UserOnline='A' WHERE UserId='u3'");

@@ -54,7 +54,7 @@ namespace SelnoRex.Tests
     public class WebSession
     {
         private readonly WebSite site;
-        private readonly CookieContainer cookies = new CookieContainer();
+        public CookieContainer Cookies = new CookieContainer();
         public Uri Url;
         public string Html;
 
@@ -98,12 +98,12 @@ namespace SelnoRex.Tests
             return Send((HttpWebRequest)WebRequest.Create(Url), "multipart/form-data; boundary=" + boundary, body.ToArray());
         }
 
-        /// <summary>The second argument of the page's __doPostBack call for a control.</summary>
-        public string PostBackArgument(string control, string linkText)
+        /// <summary>Clicks the page's postback link with that text.</summary>
+        public string ClickLink(string linkText)
         {
-            Match m = Regex.Match(Html, "__doPostBack\\(&#39;" + control + "&#39;,&#39;([^&]*)&#39;\\)\">" + linkText + "<");
-            Assert.True(m.Success, linkText + " is not a link of " + control);
-            return m.Groups[1].Value;
+            Match m = Regex.Match(Html, "__doPostBack\\(&#39;([^&]*)&#39;,&#39;([^&]*)&#39;\\)\">" + linkText + "<");
+            Assert.True(m.Success, "no link " + linkText);
+            return Post("__EVENTTARGET", m.Groups[1].Value, "__EVENTARGUMENT", m.Groups[2].Value);
         }
 
         public byte[] LastBytes;
@@ -128,7 +128,7 @@ namespace SelnoRex.Tests
 
         private string Send(HttpWebRequest request, string contentType, byte[] body)
         {
-            request.CookieContainer = cookies;
+            request.CookieContainer = Cookies;
             if (body != null)
             {
                 request.Method = "POST";

@@ -111,7 +111,7 @@ public partial class User_MsgForm : System.Web.UI.Page
             {
             }
             string filename = Server.MapPath("..");
-            filename = filename.Substring(0,filename.LastIndexOf("\\")) + "\\Server_Plug_in\\Abet_File\\ServerMsgList\\" + Guid.NewGuid().ToString("N") + ".sisenmsg";
+            filename = Path.GetDirectoryName(filename.TrimEnd('\\', '/')) + "\\Server_Plug_in\\Abet_File\\ServerMsgList\\" + Guid.NewGuid().ToString("N") + ".sisenmsg";
             StreamWriter sw = new StreamWriter(filename, false, Encoding.UTF8);
             sw.WriteLine("True");
             sw.WriteLine(Session["SelnoRexUserId"].ToString());

@@ -33,15 +33,16 @@ public partial class User_MsgForm_Sendfile : System.Web.UI.Page
                 return;
             }
             string forFilePath = Server.MapPath("..");
-            string userDocumentsPath = forFilePath.Substring(0, forFilePath.LastIndexOf("\\")) + "\\Documents\\User Documents\\";
-            string userDocumentsFullPath = Path.GetFullPath(userDocumentsPath).TrimEnd('\\');
-            string toUserFullPath = Path.GetFullPath(userDocumentsPath + touserid.Text);
+            string userDocumentsPath = Path.Combine(Path.GetDirectoryName(forFilePath.TrimEnd('\\', '/')), Path.Combine("Documents", "User Documents"));
+            string userDocumentsFullPath = Path.GetFullPath(userDocumentsPath).TrimEnd(Path.DirectorySeparatorChar);
+            string toUserPath = Path.Combine(userDocumentsPath, touserid.Text.Replace('\\', '/'));
+            string toUserFullPath = Path.GetFullPath(toUserPath);
             if (!string.Equals(Path.GetDirectoryName(toUserFullPath), userDocumentsFullPath, StringComparison.OrdinalIgnoreCase))
             {
                 return;
             }
-            forFilePath = userDocumentsPath + touserid.Text + "\\离线接收目录\\" + Session["SelnoRexUserNo"].ToString();
-            if (!Path.GetFullPath(forFilePath).StartsWith(toUserFullPath + "\\", StringComparison.OrdinalIgnoreCase))
+            forFilePath = Path.Combine(Path.Combine(toUserPath, "离线接收目录"), Session["SelnoRexUserNo"].ToString());
+            if (!Path.GetFullPath(forFilePath).StartsWith(toUserFullPath + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
             {
                 return;
             }
@@ -105,7 +106,7 @@ public partial class User_MsgForm_Sendfile : System.Web.UI.Page
             {
             }
             string filename = Server.MapPath("..");
-            filename = filename.Substring(0, filename.LastIndexOf("\\")) + "\\Server_Plug_in\\Abet_File\\ServerMsgList\\" + Guid.NewGuid().ToString("N") + ".sisenmsg";
+            filename = Path.GetDirectoryName(filename.TrimEnd('\\', '/')) + "\\Server_Plug_in\\Abet_File\\ServerMsgList\\" + Guid.NewGuid().ToString("N") + ".sisenmsg";
             StreamWriter sw = new StreamWriter(filename, false, Encoding.UTF8);
             sw.WriteLine("True");
             sw.WriteLine(Session["SelnoRexUserId"].ToString());

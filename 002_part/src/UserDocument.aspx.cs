@@ -30,7 +30,7 @@ public partial class User_UserDocument : System.Web.UI.Page
     private void LoadDir()
     {
         string path = Server.MapPath("..");
-        path = path.Substring(0, path.LastIndexOf("\\")) + "\\Documents\\User Documents\\" + Session["SelnoRexUserId"].ToString();
+        path = Path.GetDirectoryName(path.TrimEnd('\\', '/')) + "\\Documents\\User Documents\\" + Session["SelnoRexUserId"].ToString();
         if (!Directory.Exists(path))
         {
             return;
@@ -53,8 +53,8 @@ public partial class User_UserDocument : System.Web.UI.Page
         string[] tempPaths = Directory.GetDirectories(paths, "*.*", SearchOption.AllDirectories);
         foreach (string p in tempPaths)
         {
-            string tempDir = p.Replace(paths + "\\", "");
-            string[] list = tempDir.Split('\\');
+            string tempDir = p.Substring(paths.Length + 1);
+            string[] list = tempDir.Split(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
             TreeNode node = FindTreeNode(Tn, list[0]);
             if (node == null)
             {
@@ -103,7 +103,7 @@ public partial class User_UserDocument : System.Web.UI.Page
     private void LoadFile(string dir)
     {
         string path = Server.MapPath("..");
-        path = path.Substring(0, path.LastIndexOf("\\")) + "\\Documents\\User Documents\\" + Session["SelnoRexUserId"].ToString() + dir;
+        path = Path.GetDirectoryName(path.TrimEnd('\\', '/')) + "\\Documents\\User Documents\\" + Session["SelnoRexUserId"].ToString() + dir;
         string[] files = Directory.GetFiles(path, "*.*", SearchOption.TopDirectoryOnly);
         System.Data.DataTable dt = new DataTable("FileList");
         dt.Columns.Add("FilePath");
