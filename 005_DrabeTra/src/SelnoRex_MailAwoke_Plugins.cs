@@ -14,6 +14,7 @@ namespace DrabeTra
         private string _userpass;
         private string _serverip;
         private bool _islogined;
+        private string _username;
         private SelnoRex_MailAwoke_ManagerForm SMMF;
 
         public SelnoRex_MailAwoke_ShowForm ShowForms;
@@ -75,6 +76,13 @@ namespace DrabeTra
             set { _userid = value; }
             get { return _userid; }
         }
+        public string _UserName
+        {
+            set { _username = value; }
+            get { return _username; }
+        }
+        public event OnRequestSetFormSizeEventArgsHandler OnSetFormSize;
+        public event OnRequestSetFormLocationEventArgsHandler OnSetFormLocation;
         public string _UserPassWord
         {
             set { _userpass = value; }
