@@ -33,7 +33,7 @@ public partial class User_MsgForm_Sendfile : System.Web.UI.Page
                 return;
             }
             string forFilePath = Server.MapPath("..");
-            string userDocumentsPath = Path.Combine(Path.GetDirectoryName(forFilePath.TrimEnd('\\', '/')), Path.Combine("Documents", "User Documents"));
+            string userDocumentsPath = Path.Combine(Path.GetDirectoryName(forFilePath.TrimEnd('\\', '/')), "Documents", "User Documents");
             string userDocumentsFullPath = Path.GetFullPath(userDocumentsPath).TrimEnd(Path.DirectorySeparatorChar);
             string toUserPath = Path.Combine(userDocumentsPath, touserid.Text.Replace('\\', '/'));
             string toUserFullPath = Path.GetFullPath(toUserPath);
@@ -41,7 +41,7 @@ public partial class User_MsgForm_Sendfile : System.Web.UI.Page
             {
                 return;
             }
-            forFilePath = Path.Combine(Path.Combine(toUserPath, "离线接收目录"), Session["SelnoRexUserNo"].ToString());
+            forFilePath = Path.Combine(toUserPath, "离线接收目录", Session["SelnoRexUserNo"].ToString());
             if (!Path.GetFullPath(forFilePath).StartsWith(toUserFullPath + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
             {
                 return;

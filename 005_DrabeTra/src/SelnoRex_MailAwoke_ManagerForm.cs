@@ -68,7 +68,7 @@ namespace DrabeTra
 
         private string MailPath(string name)
         {
-            return Path.Combine(Path.Combine(Path.Combine(Application.StartupPath, MT._UserId), "MailAwoke"), name);
+            return Path.Combine(Application.StartupPath, MT._UserId, "MailAwoke", name);
         }
 
         private void ManagerForm_Load(object sender, EventArgs e)

@@ -131,14 +131,14 @@ namespace CyteNia
             {
                 // Failures are ignored here; if the folder still does not exist, creating the
                 // watcher below throws on the work thread.
-                Directory.CreateDirectory(Path.Combine(Application.StartupPath, Path.Combine("SelnoRexWeb", "UserOnlineInfo")));
+                Directory.CreateDirectory(Path.Combine(Application.StartupPath, "SelnoRexWeb", "UserOnlineInfo"));
             }
             catch
             {
 
             }
 
-            Fsw = new FileSystemWatcher(Path.Combine(Application.StartupPath, Path.Combine("SelnoRexWeb", "UserOnlineInfo")), "*.ulogin");
+            Fsw = new FileSystemWatcher(Path.Combine(Application.StartupPath, "SelnoRexWeb", "UserOnlineInfo"), "*.ulogin");
             Fsw.Created += new FileSystemEventHandler(Fsw_Created);
             Fsw.Changed += new FileSystemEventHandler(Fsw_Changed);
             Fsw.Deleted += new FileSystemEventHandler(Fsw_Deleted);
