@@ -71,8 +71,7 @@ namespace SelnoRex.Tests
         /// <summary>Posts the current page back with its hidden fields and the given name/value pairs.</summary>
         public string Post(params string[] fields)
         {
-            Dictionary<string, string> form = HiddenFields();
-            for (int i = 0; i < fields.Length; i += 2) { form[fields[i]] = fields[i + 1]; }
+            Dictionary<string, string> form = FormFields(fields);
             StringBuilder body = new StringBuilder();
             foreach (KeyValuePair<string, string> f in form)
             {
@@ -84,8 +83,7 @@ namespace SelnoRex.Tests
         /// <summary>Posts the current page back as multipart/form-data, with one file.</summary>
         public string PostFile(string fileField, string fileName, byte[] content, params string[] fields)
         {
-            Dictionary<string, string> form = HiddenFields();
-            for (int i = 0; i < fields.Length; i += 2) { form[fields[i]] = fields[i + 1]; }
+            Dictionary<string, string> form = FormFields(fields);
             string boundary = "----selnorex" + Guid.NewGuid().ToString("N");
             MemoryStream body = new MemoryStream();
             foreach (KeyValuePair<string, string> f in form)
@@ -114,7 +112,8 @@ namespace SelnoRex.Tests
             s.Write(b, 0, b.Length);
         }
 
-        private Dictionary<string, string> HiddenFields()
+        /// <summary>The page's hidden fields, then the given name/value pairs.</summary>
+        private Dictionary<string, string> FormFields(string[] fields)
         {
             Dictionary<string, string> form = new Dictionary<string, string>();
             foreach (Match m in Regex.Matches(Html, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
@@ -123,6 +122,7 @@ namespace SelnoRex.Tests
             }
             form["__EVENTTARGET"] = "";
             form["__EVENTARGUMENT"] = "";
+            for (int i = 0; i < fields.Length; i += 2) { form[fields[i]] = fields[i + 1]; }
             return form;
         }
 
