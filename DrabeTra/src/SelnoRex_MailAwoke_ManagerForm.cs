@@ -10,7 +10,7 @@ namespace DrabeTra
     /// </summary>
     public class SelnoRex_MailAwoke_ManagerForm : Form
     {
-        public SelnoRex_MailAwoke_Plugins MT;
+        public SelnoRex_MailAwoke_Plugins Plugin;
         private DataTable MailList;
         private DataGridView gridMail = new DataGridView();
         private NumericUpDown numTime = new NumericUpDown();
@@ -68,7 +68,7 @@ namespace DrabeTra
 
         private string MailPath(string name)
         {
-            return Path.Combine(Application.StartupPath, MT._UserId, "MailAwoke", name);
+            return Path.Combine(Application.StartupPath, Plugin._UserId, "MailAwoke", name);
         }
 
         private void ManagerForm_Load(object sender, EventArgs e)
@@ -122,7 +122,7 @@ namespace DrabeTra
                 File.WriteAllText(MailPath("Config.ini"), numTime.Value.ToString() + Environment.NewLine);
             }
             catch { }
-            MT.StartScanMail();
+            Plugin.StartScanMail();
         }
     }
 }

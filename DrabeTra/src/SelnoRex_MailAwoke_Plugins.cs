@@ -15,22 +15,22 @@ namespace DrabeTra
         private string _serverip;
         private bool _islogined;
         private string _username;
-        private SelnoRex_MailAwoke_ManagerForm SMMF;
+        private SelnoRex_MailAwoke_ManagerForm ManagerForm;
 
-        public SelnoRex_MailAwoke_ShowForm ShowForms;
-        private SelnoRex_MailAwoke_ScanMail S_M_S;
+        public SelnoRex_MailAwoke_ShowForm ShowForm;
+        private SelnoRex_MailAwoke_ScanMail ScanMail;
 
         public SelnoRex_MailAwoke_Plugins()
         {
             // The window is shown off-screen and then hidden so its handle exists; the scanner's
             // Invoke calls need a created handle.
-            if (ShowForms == null)
+            if (ShowForm == null)
             {
-                this.ShowForms = new SelnoRex_MailAwoke_ShowForm();
-                this.ShowForms.Left = -10000;
-                this.ShowForms.Top = -10000;
-                this.ShowForms.Show();
-                this.ShowForms.Visible = false;
+                this.ShowForm = new SelnoRex_MailAwoke_ShowForm();
+                this.ShowForm.Left = -10000;
+                this.ShowForm.Top = -10000;
+                this.ShowForm.Show();
+                this.ShowForm.Visible = false;
             }
         }
 
@@ -54,13 +54,13 @@ namespace DrabeTra
             // Scanning is paused while the manager edits the list; it resumes only through
             // StartScanMail.
             this.StopScanMail();
-            if (SMMF == null) { SMMF = new SelnoRex_MailAwoke_ManagerForm(); }
-            if (SMMF.IsDisposed)
+            if (ManagerForm == null) { ManagerForm = new SelnoRex_MailAwoke_ManagerForm(); }
+            if (ManagerForm.IsDisposed)
             {
-                SMMF = new SelnoRex_MailAwoke_ManagerForm();
+                ManagerForm = new SelnoRex_MailAwoke_ManagerForm();
             }
-            SMMF.MT = this;
-            SMMF.Show();
+            ManagerForm.Plugin = this;
+            ManagerForm.Show();
         }
         public System.Drawing.Image _Icon
         {
@@ -106,12 +106,12 @@ namespace DrabeTra
             {
                 // The scanner is created only once, so its paths use the user ID present at the
                 // first start.
-                if (this.S_M_S == null)
+                if (this.ScanMail == null)
                 {
-                    this.S_M_S = new SelnoRex_MailAwoke_ScanMail(Application.StartupPath+"\\"+this._UserId+"\\MailAwoke\\Config.ini",Application.StartupPath+"\\"+this._UserId+"\\MailAwoke\\MailList.xml");
-                    this.S_M_S.MT = this;
+                    this.ScanMail = new SelnoRex_MailAwoke_ScanMail(Application.StartupPath+"\\"+this._UserId+"\\MailAwoke\\Config.ini",Application.StartupPath+"\\"+this._UserId+"\\MailAwoke\\MailList.xml");
+                    this.ScanMail.Plugin = this;
                 }
-                this.S_M_S.Start();
+                this.ScanMail.Start();
             }
             catch { }
         }
@@ -119,9 +119,9 @@ namespace DrabeTra
         {
             try
             {
-                if (this.S_M_S != null)
+                if (this.ScanMail != null)
                 {
-                    this.S_M_S.Stop();
+                    this.ScanMail.Stop();
                 }
             }
             catch { }

@@ -18,9 +18,9 @@ namespace DrabeTra
         private static extern bool ShowWindow(IntPtr hWnd, int nCmdShow);
         [DllImport("user32.dll", EntryPoint = "SetWindowPos")]
         private static extern int SetWindowPos(IntPtr hwnd, int hWndInsertAfter, int x, int y, int cx, int cy, int wFlags);
-        public SelnoRex_MailAwoke_Plugins MT;
+        public SelnoRex_MailAwoke_Plugins Plugin;
         private Thread WorkThread;
-        private bool IsWord;
+        private bool IsWorking;
         private string DataPath;
         private string ConfigPath;
         private Indy.Sockets.POP3 pop3 = new Indy.Sockets.POP3();
@@ -39,8 +39,8 @@ namespace DrabeTra
             // Stopping first keeps at most one worker thread and one POP3 client alive when Start
             // is called again.
             Stop();
-            IsWord = true;
-            WorkThread = new Thread(new ThreadStart(Dowork));
+            IsWorking = true;
+            WorkThread = new Thread(new ThreadStart(DoWork));
             WorkThread.IsBackground = true;
             WorkThread.Priority = ThreadPriority.Lowest;
             WorkThread.Start();
@@ -49,7 +49,7 @@ namespace DrabeTra
         {
             // Clearing the flag before aborting lets the loop end on its own if the abort fails to
             // land.
-            IsWord = false;
+            IsWorking = false;
             try
             {
                 if (WorkThread != null) { WorkThread.Abort(); }
@@ -61,9 +61,9 @@ namespace DrabeTra
             }
             catch { }
         }
-        private void Dowork()
+        private void DoWork()
         {
-            while (IsWord)
+            while (IsWorking)
             {
                 // Base wait is one minute; the first line of the config file multiplies it, so "5"
                 // gives 300000 ms.
@@ -117,8 +117,8 @@ namespace DrabeTra
                                 if (mailcount > 0)
                                 {
                                     // Invoke runs the handler on the UI thread of the hidden
-                                    // ShowForms window and blocks this thread until it returns.
-                                    MT.ShowForms.Invoke(new OpenMidiForms(SelnoRex_MailAwoke_ScanMail_OnMailScan), MailList.Rows[i], mailcount);
+                                    // ShowForm window and blocks this thread until it returns.
+                                    Plugin.ShowForm.Invoke(new OpenMidiForms(SelnoRex_MailAwoke_ScanMail_OnMailScan), MailList.Rows[i], mailcount);
                                 }
                             }
                             catch { }
