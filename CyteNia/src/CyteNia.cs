@@ -173,16 +173,16 @@ namespace CyteNia
             {
                 // A second extension strip only changes ids that themselves contain a dot, such as
                 // "a.b", which becomes "a".
-                UserOnlineClass _UserOnline = new UserOnlineClass(Path.GetFileNameWithoutExtension(filename));
-                _UserOnline._filePath = Thread.CurrentThread.Name;
+                UserOnlineClass userOnline = new UserOnlineClass(Path.GetFileNameWithoutExtension(filename));
+                userOnline._filePath = Thread.CurrentThread.Name;
                 lock (OnlineUserList)
                 {
                     // A second create event for the same id adds another entry, and each entry
                     // runs its own logout timer.
-                    OnlineUserList.Add(_UserOnline);
+                    OnlineUserList.Add(userOnline);
                 }
-                _UserOnline.Start();
-                UserOnline(_UserOnline.Id);
+                userOnline.Start();
+                UserOnline(userOnline.Id);
             }
             catch
             {
@@ -200,7 +200,7 @@ namespace CyteNia
         void Fsw_Changed(object sender, FileSystemEventArgs e)
         {
 
-            Thread Wthread = new Thread(dochangwork_fun);
+            Thread Wthread = new Thread(dochangework_fun);
             Wthread.Name = e.FullPath;
             Wthread.IsBackground = true;
             Wthread.Start();
@@ -208,13 +208,12 @@ namespace CyteNia
 
         }
 
-        private void dochangwork_fun()
+        private void dochangework_fun()
         {
 
-            string filename = Path.GetFileNameWithoutExtension(Path.GetFileName(Thread.CurrentThread.Name));
+            string userid = Path.GetFileNameWithoutExtension(Path.GetFileName(Thread.CurrentThread.Name));
             try
             {
-                string userid = filename;
                 lock (OnlineUserList)
                 {
                     foreach (UserOnlineClass item in OnlineUserList)
@@ -223,7 +222,7 @@ namespace CyteNia
                         {
                             // Refreshing only the first match leaves any duplicate entry for the
                             // same id to time out on its own timer.
-                            item.OnlineTimeSpace = DateTime.Now;
+                            item.OnlineTime = DateTime.Now;
                             break;
                         }
                     }
@@ -247,10 +246,9 @@ namespace CyteNia
         private void dodelwork_fun()
         {
 
-            string filename = Path.GetFileNameWithoutExtension(Path.GetFileName(Thread.CurrentThread.Name));
+            string userid = Path.GetFileNameWithoutExtension(Path.GetFileName(Thread.CurrentThread.Name));
             try
             {
-                string userid = filename;
                 // The offline broadcast goes out before the entry is removed, whether the delete
                 // came from the timeout or from outside.
                 UserOutline(userid);
@@ -284,10 +282,8 @@ namespace CyteNia
         {
             try
             {
-                byte[] Wmessage = ObjectConvert.ObjectToBytes(new object[] { "WLG", userid });
-
                 CysabexSendDataEventArgs tmpSendArg = new CysabexSendDataEventArgs();
-                tmpSendArg.SendBytes = Wmessage;
+                tmpSendArg.SendBytes = ObjectConvert.ObjectToBytes(new object[] { "WLG", userid });
                 tmpSendArg.SendToType = CysabexSendtoType.SendToAll;
                 // If no handler is attached, OnSendData is null; the exception is swallowed and
                 // nothing is sent.
@@ -310,10 +306,8 @@ namespace CyteNia
             try
             {
 
-                byte[] Wmessage = ObjectConvert.ObjectToBytes(new object[] { "UDN", userid });
-
                 CysabexSendDataEventArgs tmpSendArg = new CysabexSendDataEventArgs();
-                tmpSendArg.SendBytes = Wmessage;
+                tmpSendArg.SendBytes = ObjectConvert.ObjectToBytes(new object[] { "UDN", userid });
                 tmpSendArg.SendToType = CysabexSendtoType.SendToAll;
                 OnSendData(this, tmpSendArg);
 

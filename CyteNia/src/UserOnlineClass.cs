@@ -20,7 +20,7 @@ namespace CyteNia
         /// <summary>
         /// 用户上线时间点
         /// </summary>
-        public DateTime OnlineTimeSpace;
+        public DateTime OnlineTime;
 
         /// <summary>
         /// 登录标识文件的完全路径
@@ -38,7 +38,7 @@ namespace CyteNia
            
             // Both the constructor and each change event stamp this time; the watcher thread
             // measures silence from the latest stamp.
-            OnlineTimeSpace = DateTime.Now;
+            OnlineTime = DateTime.Now;
            
 
         }
@@ -73,8 +73,7 @@ namespace CyteNia
                 // The check runs every 30 seconds, so a user who goes silent is logged out between
                 // one and about one and a half minutes after the last stamp.
                 Thread.Sleep(30000);
-                TimeSpan temp = DateTime.Now.Subtract(OnlineTimeSpace);
-                if (temp.TotalMinutes > 1)
+                if (DateTime.Now.Subtract(OnlineTime).TotalMinutes > 1)
                 {
                     UserLogout();
                     break;
