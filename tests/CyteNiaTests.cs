@@ -46,14 +46,21 @@ namespace SelnoRex.Tests
 
                     Assert.True(waitFor("SendToAll WLG u1", 10));
                     File.WriteAllText(dir + "u2.ulogin", "x");
-                    File.WriteAllText(dir + "u3.ulogin", "x");
+                    File.WriteAllText(dir + "u.3.ulogin", "x");
                     Assert.True(waitFor("SendToAll WLG u2", 10));
-                    Assert.True(waitFor("SendToAll WLG u3", 10));
-                    File.Delete(dir + "u3.ulogin");
-                    Assert.True(waitFor("SendToAll UDN u3", 10));
+                    Assert.True(waitFor("SendToAll WLG u.3", 10));
+                    File.Delete(dir + "u.3.ulogin");
+                    Assert.True(waitFor("SendToAll UDN u.3", 10));
+                    Thread.Sleep(3000);
+                    File.WriteAllText(dir + "u5.ulogin", "x");
 
-                    // u1 is left unchanged and times out; u2 is appended to every ten seconds and stays.
+                    // u1 times out, then u5, made a few seconds later, times out while the database is
+                    // away; u2 is appended to every ten seconds and stays.
                     Assert.True(waitFor("SendToAll UDN u1", 120));
+                    File.Move(root.Path + "/DataBase/SelnoRexDb.mdb", root.Path + "/DataBase/away.mdb");
+                    Assert.True(waitFor("SendToAll UDN u5", 40));
+                    File.Move(root.Path + "/DataBase/away.mdb", root.Path + "/DataBase/SelnoRexDb.mdb");
+                    Assert.False(File.Exists(dir + "u5.ulogin"));
                     Assert.Equal("0", root.Sql("SELECT IsWebLogin FROM UserList WHERE UserId='u1'"));
                     Assert.False(File.Exists(dir + "u1.ulogin"));
                     Assert.True(File.Exists(dir + "u2.ulogin"));

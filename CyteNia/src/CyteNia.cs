@@ -54,6 +54,7 @@ namespace CyteNia
                 if (Fsw != null)
                 {
                     Fsw.EnableRaisingEvents = false;
+                    Fsw.Dispose();
                 }
             }
             catch
@@ -171,9 +172,7 @@ namespace CyteNia
             string filename = Path.GetFileNameWithoutExtension(Path.GetFileName(Thread.CurrentThread.Name));
             try
             {
-                // A second extension strip only changes ids that themselves contain a dot, such as
-                // "a.b", which becomes "a".
-                UserOnlineClass userOnline = new UserOnlineClass(Path.GetFileNameWithoutExtension(filename));
+                UserOnlineClass userOnline = new UserOnlineClass(filename);
                 userOnline._filePath = Thread.CurrentThread.Name;
                 lock (OnlineUserList)
                 {

@@ -97,18 +97,17 @@ namespace CyteNia
                     // becomes an empty string.
                     string safeId = (Id ?? "").Replace("'", "''");
                     DataTable tmptable = oleDB.DTList("Select * From UserList Where UserId='" + safeId + "'");
-                    // A null table means the lookup failed, so the file is left in place and only
-                    // the database step is skipped.
-                    if (tmptable == null)
-                    {
-                        return;
-                    }
-                    if (tmptable.Rows.Count > 0)
+                    // A null table means the lookup failed; only the database step is skipped and
+                    // the file is still deleted below.
+                    if (tmptable != null && tmptable.Rows.Count > 0)
                     {
                         tmptable.Rows[0]["IsWebLogin"] = false;
                         oleDB.OleDbUpDate(tmptable, "UserList", "Select * From UserList Where UserId='" + safeId + "'");
                     }
-                    tmptable.Dispose();
+                    if (tmptable != null)
+                    {
+                        tmptable.Dispose();
+                    }
 
                 }
                 catch
