@@ -51,11 +51,11 @@ namespace SelnoRex.Tests
             string dir = site.Root.Path + "/SelnoRexWeb/user/WebLoginTemp/u1/u2/";
             Directory.CreateDirectory(dir);
             File.WriteAllLines(dir + "m1.webmsg", new[] { "u2", "u1", "2026-12-13 10:00:00", "hello Alice" });
-            File.WriteAllLines(dir + "m2.webmsg", new[] { "u2", "u1", "2026-12-13 10:01:00", "plan.doc" + FileMark });
+            File.WriteAllLines(dir + "m2.webmsg", new[] { "u2", "u1", "2026-12-13 10:01:00", "Q&A <draft>.doc" + FileMark });
             WebSession show = Open("/user/Show.aspx?userid=u2");
             show.Post("__EVENTTARGET", "Timer_1");
             Assert.Contains("Bob(1002) 2026-12-13 10:00:00</span><br />hello Alice", show.Html);
-            Assert.Matches("(?s)给您发送了离线文件:.*plan.doc.*<a href=\"UserDocument.aspx\"", show.Html);
+            Assert.Matches("Bob\\(1002\\) 2026-12-13 10:01:00</span><br />给您发送了离线文件:Q&amp;A &lt;draft&gt;.doc\\s*请在<a href=\"UserDocument.aspx\"", show.Html);
             Assert.Empty(Directory.GetFiles(dir));
         }
 

@@ -112,13 +112,14 @@ public partial class User_MsgForm : System.Web.UI.Page
             }
             string filename = Server.MapPath("..");
             filename = Path.GetDirectoryName(filename.TrimEnd('\\', '/')) + "\\Server_Plug_in\\Abet_File\\ServerMsgList\\" + Guid.NewGuid().ToString("N") + ".sisenmsg";
-            StreamWriter sw = new StreamWriter(filename, false, Encoding.UTF8);
-            sw.WriteLine("True");
-            sw.WriteLine(Session["SelnoRexUserId"].ToString());
-            sw.WriteLine(labUsertext.ToolTip);
-            sw.WriteLine("False");
-            sw.WriteLine(txt);
-            sw.Dispose();
+            using (StreamWriter sw = new StreamWriter(filename, false, Encoding.UTF8))
+            {
+                sw.WriteLine("True");
+                sw.WriteLine(Session["SelnoRexUserId"].ToString());
+                sw.WriteLine(labUsertext.ToolTip);
+                sw.WriteLine("False");
+                sw.WriteLine(txt);
+            }
         }
         catch
         {

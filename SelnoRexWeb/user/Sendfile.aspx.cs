@@ -49,7 +49,7 @@ public partial class User_MsgForm_Sendfile : System.Web.UI.Page
             Directory.CreateDirectory(forFilePath);
             forFilePath = forFilePath + "\\" + Path.GetFileNameWithoutExtension(filename) + "(" + DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss") + ")" + Path.GetExtension(filename);
             SendFilePath.SaveAs(forFilePath);
-            sendmsg_fun("文件:" + Path.GetFileName(filename) + " 发送完毕!");
+            sendmsg_fun("文件:" + HttpUtility.HtmlEncode(Path.GetFileName(filename)) + " 发送完毕!");
             sendmsg(Path.GetFileName(filename) + "3092f46f-14b4-4114-9002-377a96ecb1d8");
         }
         catch
@@ -107,13 +107,14 @@ public partial class User_MsgForm_Sendfile : System.Web.UI.Page
             }
             string filename = Server.MapPath("..");
             filename = Path.GetDirectoryName(filename.TrimEnd('\\', '/')) + "\\Server_Plug_in\\Abet_File\\ServerMsgList\\" + Guid.NewGuid().ToString("N") + ".sisenmsg";
-            StreamWriter sw = new StreamWriter(filename, false, Encoding.UTF8);
-            sw.WriteLine("True");
-            sw.WriteLine(Session["SelnoRexUserId"].ToString());
-            sw.WriteLine(touserid.Text);
-            sw.WriteLine("False");
-            sw.WriteLine(txt);
-            sw.Dispose();
+            using (StreamWriter sw = new StreamWriter(filename, false, Encoding.UTF8))
+            {
+                sw.WriteLine("True");
+                sw.WriteLine(Session["SelnoRexUserId"].ToString());
+                sw.WriteLine(touserid.Text);
+                sw.WriteLine("False");
+                sw.WriteLine(txt);
+            }
         }
         catch
         {

@@ -79,8 +79,8 @@ public partial class User_MsgForm_Show : System.Web.UI.Page
                     str += str2;
                     if (str.IndexOf("3092f46f-14b4-4114-9002-377a96ecb1d8") >= 0)
                     {
-                        string filename = str.Replace("3092f46f-14b4-4114-9002-377a96ecb1d8", "");
-                        str = "给您发送了离线文件:" + filename + "请在<a href=\"UserDocument.aspx\" target=\"UserDocument\">个人文档</a>中进行查收。";
+                        string filename = str2.Replace("3092f46f-14b4-4114-9002-377a96ecb1d8", "");
+                        str = str.Replace(str2, "给您发送了离线文件:" + HttpUtility.HtmlEncode(filename) + "请在<a href=\"UserDocument.aspx\" target=\"UserDocument\">个人文档</a>中进行查收。");
                     }
                     str=str.Replace("file:///CysabexStudioFaceImagesReplace2008","./Face/");
                     lab_showmsg.Text += str;

@@ -133,7 +133,7 @@ public partial class User_UserDocument : System.Web.UI.Page
         {
             return;
         }
-        string dirname = treeDocument.SelectedNode.ValuePath.Replace("/", "\\").Replace("UserDocument", "");
+        string dirname = treeDocument.SelectedNode.ValuePath.Substring("UserDocument".Length).Replace("/", "\\");
         lab_dirname.Text = dirname;
         LoadFile(dirname);
     }
