@@ -90,8 +90,8 @@ namespace DrabeTra
         }
         public bool _IsLogined
         {
-            // Any assignment, including false, restarts the scanner.
-            set { _islogined = value; this.StartScanMail(); }
+            // Logging in starts the scanner and logging out stops it.
+            set { _islogined = value; if (value) { this.StartScanMail(); } else { this.StopScanMail(); } }
             get { return _islogined; }
         }
         public string _ServerIp

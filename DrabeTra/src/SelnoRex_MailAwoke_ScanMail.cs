@@ -103,7 +103,7 @@ namespace DrabeTra
                             if (MailList.Rows[i]["Awoke"].ToString() != "Y") { continue; }
                             // A mailbox whose popup is still open is skipped, so repeated passes
                             // don't stack popups for it.
-                            if (mailScanList.Contains(MailList.Rows[i]["Mail"].ToString())) { continue; }
+                            lock (mailScanList) { if (mailScanList.Contains(MailList.Rows[i]["Mail"].ToString())) { continue; } }
                             Thread.Sleep(1000);
                             try
                             {
@@ -149,7 +149,7 @@ namespace DrabeTra
             {
                 // Added before branching so a popup that is being opened keeps the mailbox out of
                 // later passes.
-                this.mailScanList.Add(dr["Mail"].ToString());
+                lock (mailScanList) { this.mailScanList.Add(dr["Mail"].ToString()); }
                 if (dr["Recv"].ToString() == "Y")
                 {
                     try
@@ -159,7 +159,7 @@ namespace DrabeTra
                     catch { }
                     // When a mail program is launched, no popup exists to clear the entry later,
                     // so it is removed here and the mailbox is checked again on the next pass.
-                    mailScanList.Remove(dr["Mail"].ToString());
+                    lock (mailScanList) { mailScanList.Remove(dr["Mail"].ToString()); }
                     return;
                 }
                 SelnoRex_MailAwoke_Midi_Form smm = new SelnoRex_MailAwoke_Midi_Form(dr, mailcount);
@@ -183,7 +183,7 @@ namespace DrabeTra
             if(smm==null){return;}
             // The form's Name holds the mailbox address, which lets the closed popup unblock its
             // mailbox.
-            this.mailScanList.Remove(smm.Name);
+            lock (mailScanList) { this.mailScanList.Remove(smm.Name); }
         }
         public delegate void OpenMidiForms(DataRow dr, int mailcount);
     }
