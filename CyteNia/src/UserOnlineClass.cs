@@ -99,13 +99,13 @@ namespace CyteNia
                     DataTable tmptable = oleDB.DTList("Select * From UserList Where UserId='" + safeId + "'");
                     // A null table means the lookup failed; only the database step is skipped and
                     // the file is still deleted below.
-                    if (tmptable != null && tmptable.Rows.Count > 0)
-                    {
-                        tmptable.Rows[0]["IsWebLogin"] = false;
-                        oleDB.OleDbUpDate(tmptable, "UserList", "Select * From UserList Where UserId='" + safeId + "'");
-                    }
                     if (tmptable != null)
                     {
+                        if (tmptable.Rows.Count > 0)
+                        {
+                            tmptable.Rows[0]["IsWebLogin"] = false;
+                            oleDB.OleDbUpDate(tmptable, "UserList", "Select * From UserList Where UserId='" + safeId + "'");
+                        }
                         tmptable.Dispose();
                     }
 
